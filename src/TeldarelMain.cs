@@ -48,9 +48,9 @@ namespace Teldarel
             if (string.IsNullOrEmpty(packageName)) return false;
             try
             {
-                // MatchUninstalledPackages also matches a package that was removed but kept its
-                // data, so that case counts as installed.
-                Android.Content.PM.PackageInfoFlags flag = Android.Content.PM.PackageInfoFlags.MatchUninstalledPackages;
+                // No flags: a package that was removed but kept its data is not matched, so that
+                // case counts as missing.
+                Android.Content.PM.PackageInfoFlags flag = 0;
                 // This throws when the package is unknown. The catch turns that, and any other
                 // failure, into false.
                 context.PackageManager.GetApplicationInfo(packageName, flag);

@@ -64,6 +64,7 @@ namespace Teldarel.Tests
         public void TaobaoMissingLoadsLinkAndDropsScheme()
         {
             var view = Open(false);
+            view.Context.PackageManager.Kept.Add(TeldarelMain.TaobaoPackage);
             view.LoadUrl(Coupon);
             view.LoadUrl(Tb);
             Assert.Equal(Coupon, view.Url);

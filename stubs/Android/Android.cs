@@ -45,9 +45,17 @@ namespace Android.Content.PM
         readonly HashSet<string> installed;
         public PackageManager(IEnumerable<string> installed) { this.installed = new HashSet<string>(installed); }
 
+        /// <summary>
+        /// Packages removed with their data kept
+        /// </summary>
+        public HashSet<string> Kept { get; } = new HashSet<string>();
+
         public ApplicationInfo GetApplicationInfo(string packageName, PackageInfoFlags flags)
         {
-            if (!installed.Contains(packageName)) throw new Exception(packageName + " is not installed");
+            if (!installed.Contains(packageName) && !(flags.HasFlag(PackageInfoFlags.MatchUninstalledPackages) && Kept.Contains(packageName)))
+            {
+                throw new Exception(packageName + " is not installed");
+            }
             return new ApplicationInfo();
         }
     }
@@ -79,7 +87,17 @@ namespace Android.Content
         public List<Intent> Started { get; } = new List<Intent>();
         public List<Android.App.ProgressDialog> Dialogs { get; } = new List<Android.App.ProgressDialog>();
 
-        public void StartActivity(Intent intent) { Started.Add(intent); }
+        public void StartActivity(Intent intent)
+        {
+            try { PackageManager.GetApplicationInfo(intent.Component!.Split('/')[0], 0); }
+            catch (Exception e) { throw new ActivityNotFoundException(e.Message); }
+            Started.Add(intent);
+        }
+    }
+
+    public class ActivityNotFoundException : Exception
+    {
+        public ActivityNotFoundException(string message) : base(message) { }
     }
 }
 
