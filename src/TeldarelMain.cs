@@ -50,10 +50,9 @@ namespace Teldarel
             {
                 // No flags: a package that was removed but kept its data is not matched, so that
                 // case counts as missing.
-                Android.Content.PM.PackageInfoFlags flag = 0;
                 // This throws when the package is unknown. The catch turns that, and any other
                 // failure, into false.
-                context.PackageManager.GetApplicationInfo(packageName, flag);
+                context.PackageManager.GetApplicationInfo(packageName, 0);
                 return true;
             }
             catch { return false; }
